@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using CORIOcontrol.CORIOdiscover.VersionInfo;
 using CORIOcontrol.Shared.DeviceManagement;
 using CORIOdiscover.CLI.Helpers;
 using CORIOmaster.Core.Device;

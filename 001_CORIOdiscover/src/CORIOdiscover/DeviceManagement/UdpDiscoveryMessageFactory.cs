@@ -28,7 +28,7 @@ namespace CORIOdiscover.DeviceManagement
         /// </summary>
         public static UdpDiscoveryMessage CreateIdentifyMessage()
         {
-            var message = new UdpDiscoveryV1Message(UdpDiscoveryMessage.CommandCode.Identify);
+            var message = new UdpDiscoveryV1Message(UdpDiscoveryMessage.CommandCode.CORIO_DP_CMD_IDENTIFY);
             message.DeviceInfo = new CORIODeviceInfo();
             message.DeviceInfo.CommandPort = 512;
             return message;

@@ -106,7 +106,7 @@ namespace CORIOdiscover.Networking
                 string protocol = IsSecureConnection ? "wss" : "ws";
 
                 // Build and create new connection
-                _wsa = new WebSocketAsync(protocol + "://" + Host + "/ws/cli/", autoStart: true);
+                _wsa = new WebSocketAsync(protocol + "://" + Host + "/ws/cli/", allowSelfSignedCert: true);
 
                 // Start the connection
                 Task connectTask = _wsa.ConnectAsync();

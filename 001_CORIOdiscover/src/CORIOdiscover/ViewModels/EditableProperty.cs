@@ -1,6 +1,5 @@
 using System;
 using CORIOdiscover.ViewModels;
-using CORIOmaster.WPF.ViewModels;
 using Cts = System.Threading.CancellationTokenSource;
 
 

@@ -258,7 +258,7 @@ namespace CORIOcontrol.Shared.DeviceManagement
             }
 
             _endpoint.SendMessage(
-                new UdpDiscoveryV1Message(UdpDiscoveryMessage.CommandCode.CORIO_DP_CMD_CONFIG_DEVICE,
+                new UdpDiscoveryV1Message(UdpDiscoveryMessage.CommandCode.CORIO_DP_CMD_CONFIGURE,
                     devInfo),
                 new IPEndPoint(IPAddress.Broadcast, CORIO_DP_PORT));
 

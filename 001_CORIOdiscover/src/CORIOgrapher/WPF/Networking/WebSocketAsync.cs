@@ -40,7 +40,7 @@ namespace CORIOgrapher.WPF.Networking
             };
         }
 
-        void _ws_OnError(object sender, ErrorEventArgs e)
+        void _ws_OnError(object sender, WebSocketSharp.ErrorEventArgs e)
         {
         }
 

@@ -1,0 +1,35 @@
+using System;
+using CORIOdiscover.Core.Device;
+using CORIOdiscover.Variants;
+using Xunit;
+
+namespace CORIOdiscover.Tests
+{
+    public class UpdateRuleTests
+    {
+        [Fact]
+        public void ReadsFirmwareFileNames()
+        {
+            var file = FirmwareFileInfo.FromFileName("m350_0aM-release.zip");
+
+            Assert.Equal(("M", new Version(350, 10), "_", "M"), (file.Designator, file.Version, file.Stage, file.VariantID));
+            Assert.Equal("M350_0aM", file.ToString());
+            Assert.Equal("Invalid firmware filename", Assert.Throws<CORIOUpdateException>(() => FirmwareFileInfo.FromFileName("m35_01M.zip")).ErrorMessage);
+        }
+
+        [Theory]
+        [InlineData("C3-540", "m406_01M.zip", true, false)]
+        [InlineData("C3-540", "m406_01X.zip", false, true)]
+        [InlineData("C3-540", "m406_01R.zip", false, false)]
+        [InlineData("CM2-547-m5", "v406_01G.zip", true, false)]
+        [InlineData("C3-503", "m406_01W.zip", false, true)]
+        public void ModelsTakeTheirOwnAndSharedFirmware(string model, string file, bool supported, bool alsoSupported)
+        {
+            var variant = ProductVariantFactory.CreateByModelID(model);
+            var firmware = FirmwareFileInfo.FromFileName(file);
+
+            Assert.Equal(supported, variant.IsFirmwareFileSupported(firmware));
+            Assert.Equal(alsoSupported, variant.AlsoSupported(firmware));
+        }
+    }
+}
