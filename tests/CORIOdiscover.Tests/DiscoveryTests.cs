@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using CORIOcontrol.Shared.DeviceManagement;
 using CORIOdiscover.DeviceManagement;
 using CORIOmaster.Core.Device;
@@ -90,6 +92,28 @@ namespace CORIOdiscover.Tests
             Assert.Contains("Invalid protocol version", Assert.Throws<ArgumentException>(() => UdpDiscoveryMessageFactory.Create(version3)).Message);
             Assert.Contains("too short", Assert.Throws<ArgumentException>(() => UdpDiscoveryMessageFactory.Create(IAmHere(2).Take(100).ToArray())).Message);
             Assert.Contains("too short", Assert.Throws<ArgumentException>(() => UdpDiscoveryMessageFactory.Create(new byte[5])).Message);
+        }
+    
+        /// <summary>
+        /// The network dialog's job: the device takes the address it is given and answers
+        /// discovery there after its restart.
+        /// </summary>
+        [Fact]
+        public async Task DeviceAnswersAtTheAddressItIsGiven()
+        {
+            StandIn.EnsureStarted();
+            var device = StandIn.Network.Info();
+            device.IPAddress = IPAddressHolder.Parse("127.0.0.28");
+
+            CORIODeviceManager.Instance.ConfigureDevice(device);
+
+            var waited = Stopwatch.StartNew();
+            while (!CORIOmaster.Core.Model.Instance.Devices.ToArray().Any(d => d.SerialNumber == StandIn.Network.SerialNumber
+                && d.IPAddress.ToString() == "127.0.0.28" && d.ConnectionState == CORIODeviceInfo.ConnectionStates.Online))
+            {
+                Assert.True(waited.Elapsed < TimeSpan.FromMinutes(1), "The device was not found at its new address\n" + StandIn.Log);
+                await Task.Delay(500);
+            }
         }
     }
 }

@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using CORIOdiscover.Core.Device;
+using CORIOdiscover.Helpers;
+using CORIOmaster.Core.Helpers;
 using CORIOdiscover.Variants;
 using Xunit;
 
@@ -30,6 +36,23 @@ namespace CORIOdiscover.Tests
 
             Assert.Equal(supported, variant.IsFirmwareFileSupported(firmware));
             Assert.Equal(alsoSupported, variant.AlsoSupported(firmware));
+        }
+    
+        [Fact]
+        public async Task RefusesAnotherProductsFirmware()
+        {
+            StandIn.EnsureStarted();
+            var states = new List<UpdateEventArgs>();
+            var package = Path.Combine(Path.GetTempPath(), "m350_01R_update.zip");
+            using (var manager = new UpdateManager(StandIn.RawTcp.Info(), package, true, new Logger(new FakeLoggerProvider())) { UserName = "admin", UserPassword = "adminpw" })
+            {
+                manager.UpdateStateChanged += (sender, e) => states.Add(e);
+
+                await manager.PerformUpdate(CancellationToken.None);
+            }
+
+            Assert.Equal(new[] { UpdateStates.Login, UpdateStates.CheckFileName, UpdateStates.Failed }, states.ConvertAll(s => s.UpdateState));
+            Assert.Equal("Incorrect firmware file m350_01R_update for C3-540 (CORIOmaster).", states[2].FailReason);
         }
     }
 }

@@ -17,6 +17,13 @@ namespace CORIOcontrol.Shared.DeviceManagement
         private static readonly int IDENTIFY_RESPONSE_WINDOW = 4000;
         private static readonly int IDENTIFY_POST_RESPONSE_WINDOW_INTERVAL = 4000;
 
+        /// <summary>
+        /// Where discovery messages go: the broadcast address, unless the environment variable
+        /// CORIO_DP_ADDRESS names another.
+        /// </summary>
+        private static IPAddress DiscoveryAddress =>
+            Environment.GetEnvironmentVariable("CORIO_DP_ADDRESS") is string address ? IPAddress.Parse(address) : IPAddress.Broadcast;
+
         public uint MaxUnansweredBroadcasts = 1;
 
         private readonly CORIODpDeviceManagerEndpoint _endpoint = new CORIODpDeviceManagerEndpoint();
@@ -64,7 +71,7 @@ namespace CORIOcontrol.Shared.DeviceManagement
                 // Additional 4 sec to find new or changed devices
                 // Request device scan if already scanning (will always do a broadcast)
                 var identifyMessage = UdpDiscoveryMessageFactory.CreateIdentifyMessage();
-                var broadcastTo = new IPEndPoint(IPAddress.Broadcast, CORIO_DP_PORT);
+                var broadcastTo = new IPEndPoint(DiscoveryAddress, CORIO_DP_PORT);
 
                 List<CORIODeviceInfo> pastUnansweredDevices = new List<CORIODeviceInfo>();
 
@@ -260,7 +267,7 @@ namespace CORIOcontrol.Shared.DeviceManagement
             _endpoint.SendMessage(
                 new UdpDiscoveryV1Message(UdpDiscoveryMessage.CommandCode.CORIO_DP_CMD_CONFIGURE,
                     devInfo),
-                new IPEndPoint(IPAddress.Broadcast, CORIO_DP_PORT));
+                new IPEndPoint(DiscoveryAddress, CORIO_DP_PORT));
 
         }
 

@@ -31,13 +31,17 @@ namespace CORIOgrapher.WPF.Networking
             _ws.OnOpen += _ws_OnOpen;
             _ws.OnClose += _ws_OnClose;
             _ws.OnError += _ws_OnError;
-            _ws.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
-            _ws.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => {
-                if (allowSelfSignedCert) {
-                    return true;
-                }       
-                return sslPolicyErrors == SslPolicyErrors.None; 
-            };
+            // The library refuses an SSL configuration for a ws:// address.
+            if (_ws.IsSecure)
+            {
+                _ws.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
+                _ws.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => {
+                    if (allowSelfSignedCert) {
+                        return true;
+                    }       
+                    return sslPolicyErrors == SslPolicyErrors.None; 
+                };
+            }
         }
 
         void _ws_OnError(object sender, WebSocketSharp.ErrorEventArgs e)
