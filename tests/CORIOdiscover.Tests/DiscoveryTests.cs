@@ -1,11 +1,13 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using CORIOcontrol.Shared.DeviceManagement;
 using CORIOdiscover.DeviceManagement;
+using CORIOdiscover.Helpers;
+using CORIOdiscover.ViewModels;
 using CORIOmaster.Core.Device;
+using CORIOmaster.Core.Helpers;
 using CORIOmaster.Core.Networking;
 using Xunit;
 
@@ -93,7 +95,7 @@ namespace CORIOdiscover.Tests
             Assert.Contains("too short", Assert.Throws<ArgumentException>(() => UdpDiscoveryMessageFactory.Create(IAmHere(2).Take(100).ToArray())).Message);
             Assert.Contains("too short", Assert.Throws<ArgumentException>(() => UdpDiscoveryMessageFactory.Create(new byte[5])).Message);
         }
-    
+
         /// <summary>
         /// The network dialog's job: the device takes the address it is given and answers
         /// discovery there after its restart.
@@ -107,13 +109,27 @@ namespace CORIOdiscover.Tests
 
             CORIODeviceManager.Instance.ConfigureDevice(device);
 
-            var waited = Stopwatch.StartNew();
-            while (!CORIOmaster.Core.Model.Instance.Devices.ToArray().Any(d => d.SerialNumber == StandIn.Network.SerialNumber
-                && d.IPAddress.ToString() == "127.0.0.28" && d.ConnectionState == CORIODeviceInfo.ConnectionStates.Online))
-            {
-                Assert.True(waited.Elapsed < TimeSpan.FromMinutes(1), "The device was not found at its new address\n" + StandIn.Log);
-                await Task.Delay(500);
-            }
+            await StandIn.WaitForAsync(() => CORIOmaster.Core.Model.Instance.Devices.ToArray().Any(d => d.SerialNumber == StandIn.Network.SerialNumber
+                && d.IPAddress.ToString() == "127.0.0.28" && d.ConnectionState == CORIODeviceInfo.ConnectionStates.Online), "the device at its new address");
+        }
+
+        /// <summary>
+        /// The device list's accessibility: after a scan is asked for, MainViewModel has each
+        /// device checked and keeps the result on the device that its row shows.
+        /// </summary>
+        [Fact]
+        public async Task ScanChecksWhetherEachDeviceMayBeUsed()
+        {
+            StandIn.EnsureStarted();
+            _ = new MainViewModel { Logger = new Logger(new FakeLoggerProvider()) };
+            CORIODeviceManager.Instance.BeginDeviceManagement();
+            CORIODeviceInfo device = null;
+            await StandIn.WaitForAsync(() => (device = CORIOmaster.Core.Model.Instance.Devices.ToArray()
+                .FirstOrDefault(d => d.SerialNumber == StandIn.ListedMaster2.SerialNumber)) != null, "the device to be found");
+
+            CORIODeviceManager.Instance.RequestDeviceScan();
+
+            await StandIn.WaitForAsync(() => device.Accessibility == AccessibilityStates.Accessible, "the device to be found accessible");
         }
     }
 }

@@ -106,6 +106,22 @@ namespace CORIOdiscover.Tests
         /// </summary>
         public static string UploadFolder(TestDevice device) => Path.Combine(Path.GetTempPath(), "corio-standin", device.SerialNumber);
 
+        /// <summary>
+        /// Waits, for a minute at most, until the condition holds.
+        /// </summary>
+        public static async Task WaitForAsync(Func<bool> condition, string what)
+        {
+            var waited = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (waited.Elapsed > TimeSpan.FromMinutes(1))
+                {
+                    throw new TimeoutException($"Waited a minute for {what}\n{Log}");
+                }
+                await Task.Delay(500);
+            }
+        }
+
         private static Process Start()
         {
             Environment.SetEnvironmentVariable("CORIO_DP_ADDRESS", "127.0.0.1");

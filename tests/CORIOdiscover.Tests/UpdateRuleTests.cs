@@ -37,7 +37,7 @@ namespace CORIOdiscover.Tests
             Assert.Equal(supported, variant.IsFirmwareFileSupported(firmware));
             Assert.Equal(alsoSupported, variant.AlsoSupported(firmware));
         }
-    
+
         [Fact]
         public async Task RefusesAnotherProductsFirmware()
         {

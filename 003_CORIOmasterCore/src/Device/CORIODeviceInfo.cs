@@ -46,6 +46,7 @@ namespace CORIOmaster.Core.Device
         private PowerMode _powerMode;
         private ConnectionStates _connectionState;
         private FirmwareUpdateStatus _firmwareUpdateState;
+        private AccessibilityStates _accessibility;
 
         public CORIODeviceInfo()
         {
@@ -98,6 +99,11 @@ namespace CORIOmaster.Core.Device
         public FirmwareUpdateStatus FirmwareUpdateState { get => _firmwareUpdateState; set => SetProperty(ref _firmwareUpdateState, value); }
 
         /// <summary>
+        /// Whether the program may use the device, as the last accessibility check found it.
+        /// </summary>
+        public AccessibilityStates Accessibility { get => _accessibility; set => SetProperty(ref _accessibility, value); }
+
+        /// <summary>
         /// Discovery rounds in a row that the device has not answered.
         /// </summary>
         public uint UnansweredBroadcastsCount { get; set; }
@@ -120,7 +126,7 @@ namespace CORIOmaster.Core.Device
 
         /// <summary>
         /// Copies what the device reports and its connection and update state; the device manager's
-        /// own flag and the resolution table stay as they are.
+        /// own flag, the accessibility and the resolution table stay as they are.
         /// </summary>
         public void CopyFrom(CORIODeviceInfo other)
         {

@@ -12,7 +12,7 @@ namespace CORIOdiscover.Controls
         /// <summary>
         /// Identifies the State dependency property.
         /// </summary>
-        public static readonly DependencyProperty MyPropertyProperty =
+        public static readonly DependencyProperty StateProperty =
             DependencyProperty.Register("State",
                 typeof(AccessibilityStates), typeof(DeviceAccessibilityControl),
                 new PropertyMetadata(AccessibilityStates.Verifying, OnStateChanged));
@@ -23,8 +23,8 @@ namespace CORIOdiscover.Controls
         /// <value>The State.</value>
         public AccessibilityStates State
         {
-            get => (AccessibilityStates)GetValue(MyPropertyProperty);
-            set => SetValue(MyPropertyProperty, value);
+            get => (AccessibilityStates)GetValue(StateProperty);
+            set => SetValue(StateProperty, value);
         }
 
         /// <summary>

@@ -104,7 +104,7 @@ namespace CORIOdiscover.ViewModels
             {
                 // Any failure to open the guide, such as a missing file or no PDF viewer, is
                 // swallowed so the page stays usable.
-                Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\Help\\ResolutionEditorGuide.pdf");
+                Process.Start(new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory + "\\Help\\ResolutionEditorGuide.pdf") { UseShellExecute = true });
             }
             catch { }
         }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using CORIOmaster.Core.Device;
 using CORIOmaster.ViewModels.Connections;
-using CORIOmaster.WPF.Styles;
 
 namespace CORIOmaster.WPF.Views.Getting_Started
 {

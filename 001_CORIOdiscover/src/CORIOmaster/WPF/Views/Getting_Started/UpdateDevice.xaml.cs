@@ -1,8 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using CORIOdiscover.ViewModels;
-using CORIOmaster.WPF.Controls;
-using CORIOmaster.WPF.Styles;
 
 namespace CORIOmaster.WPF.Views.Getting_Started
 {
@@ -33,6 +31,12 @@ namespace CORIOmaster.WPF.Views.Getting_Started
             {
                 DialogResult = true;
             }
+        }
+
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            // A password box cannot be bound, so it hands its password on as it changes.
+            ((UpdateDeviceViewModel)DataContext).UserPassword = UserPassword_Box.Password;
         }
 
         private void OnClosing(object sender, CancelEventArgs e)
