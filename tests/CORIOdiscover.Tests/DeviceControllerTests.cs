@@ -100,7 +100,7 @@ namespace CORIOdiscover.Tests
                 await controller.SetPropertyAsync("System", "StandbyMode", "Off");
 
                 Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(TimeSpan.FromSeconds(15))));
-                var e = received.Task.Result;
+                var e = await received.Task;
                 Assert.Equal(("SYSTEM", "POWERMODE_CHANGED", "RESUMED"), (e.Category, e.EventName, e.Values.Single()));
             }
         }
