@@ -100,12 +100,12 @@ namespace DeviceStandIn
         /// </summary>
         private Action Execute(string command, List<string> reply)
         {
-            var assignment = command.IndexOf(CommandLanguage.Assignment, StringComparison.Ordinal);
+            var isWrite = CommandLanguage.TrySplitAssignment(command, out var path, out var value);
             var call = CallPattern.Match(command);
             var method = call.Groups["PATH"].Value.Length > 0 ? call.Groups["PATH"].Value + "." + call.Groups["NAME"].Value : call.Groups["NAME"].Value;
             var arguments = call.Groups["ARGUMENTS"].Value;
 
-            if (assignment < 0 && (method == CommandLanguage.Login || method == CommandLanguage.Connect))
+            if (!isWrite && (method == CommandLanguage.Login || method == CommandLanguage.Connect))
             {
                 // Firmware from 4.06 knows only Connect, older firmware only Login.
                 if ((method == CommandLanguage.Login) != (_device.Major < 406))
@@ -130,9 +130,9 @@ namespace DeviceStandIn
             {
                 return Error(reply, -110, "Log in first");
             }
-            if (assignment >= 0)
+            if (isWrite)
             {
-                return Write(command.Substring(0, assignment).Trim(), command.Substring(assignment + CommandLanguage.Assignment.Length).Trim(), reply);
+                return Write(path.Trim(), value.Trim(), reply);
             }
             return call.Success ? Call(method, arguments, reply) : Read(command, reply);
         }

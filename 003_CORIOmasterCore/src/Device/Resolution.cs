@@ -198,13 +198,12 @@ namespace CORIOmaster.Core.Device
         /// </summary>
         public void SetProperty(string line)
         {
-            var index = line.IndexOf(CommandLanguage.Assignment, StringComparison.Ordinal);
-            if (index < 0)
+            if (!CommandLanguage.TrySplitAssignment(line, out var path, out var value))
             {
                 return;
             }
-            var path = line.Substring(0, index).Trim();
-            var value = line.Substring(index + CommandLanguage.Assignment.Length).Trim();
+            path = path.Trim();
+            value = value.Trim();
             var isNumber = int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number);
             switch (path.Substring(path.LastIndexOf('.') + 1))
             {

@@ -43,6 +43,17 @@ namespace CORIOmaster.Core.Messaging
             return method + "(" + string.Join(",", arguments) + ")";
         }
 
+        /// <summary>
+        /// Splits a "Path.Property = value" line at its first assignment; false for a line with none.
+        /// </summary>
+        public static bool TrySplitAssignment(string line, out string path, out string value)
+        {
+            var index = line.IndexOf(Assignment, System.StringComparison.Ordinal);
+            path = index < 0 ? null : line.Substring(0, index);
+            value = index < 0 ? null : line.Substring(index + Assignment.Length);
+            return index >= 0;
+        }
+
         public static string FormatError(int code, string description)
         {
             return ErrorPrefix + code.ToString(CultureInfo.InvariantCulture) + " " + description;

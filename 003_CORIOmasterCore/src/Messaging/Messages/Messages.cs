@@ -42,15 +42,10 @@ namespace CORIOmaster.Core.Messaging.Messages
         {
             foreach (var line in Response)
             {
-                var index = line.IndexOf(CommandLanguage.Assignment, System.StringComparison.Ordinal);
-                if (index < 0)
+                if (CommandLanguage.TrySplitAssignment(line, out var path, out var found)
+                    && (path == property || path.EndsWith("." + property, System.StringComparison.Ordinal)))
                 {
-                    continue;
-                }
-                var path = line.Substring(0, index);
-                if (path == property || path.EndsWith("." + property, System.StringComparison.Ordinal))
-                {
-                    value = line.Substring(index + CommandLanguage.Assignment.Length);
+                    value = found;
                     return true;
                 }
             }
