@@ -114,22 +114,24 @@ namespace CORIOdiscover.Tests
         }
 
         /// <summary>
-        /// The device list's accessibility: after a scan is asked for, MainViewModel has each
-        /// device checked and keeps the result on the device that its row shows.
+        /// The device list's accessibility: MainViewModel has each device that discovery finds
+        /// checked, with no scan asked for. The device is taken off the list first, so that it is
+        /// found anew after any scan that another test asks for.
         /// </summary>
         [Fact]
-        public async Task ScanChecksWhetherEachDeviceMayBeUsed()
+        public async Task ChecksEachDeviceThatDiscoveryFinds()
         {
             StandIn.EnsureStarted();
             _ = new MainViewModel { Logger = new Logger(new FakeLoggerProvider()) };
             CORIODeviceManager.Instance.BeginDeviceManagement();
-            CORIODeviceInfo device = null;
-            await StandIn.WaitForAsync(() => (device = CORIOmaster.Core.Model.Instance.Devices.ToArray()
-                .FirstOrDefault(d => d.SerialNumber == StandIn.ListedMaster2.SerialNumber)) != null, "the device to be found");
+            Func<CORIODeviceInfo> listed = () => CORIOmaster.Core.Model.Instance.Devices.ToArray().FirstOrDefault(d => d.SerialNumber == StandIn.SecureWebsocket.SerialNumber);
+            await StandIn.WaitForAsync(() => listed() != null, "the device to be found");
+            var before = listed();
 
-            CORIODeviceManager.Instance.RequestDeviceScan();
+            CORIOmaster.Core.Model.Instance.Devices.Remove(before);
 
-            await StandIn.WaitForAsync(() => device.Accessibility == AccessibilityStates.Accessible, "the device to be found accessible");
+            await StandIn.WaitForAsync(() => listed() is CORIODeviceInfo found && found != before && found.Accessibility == AccessibilityStates.Accessible,
+                "the device to be found again and found accessible");
         }
     }
 }

@@ -21,7 +21,7 @@ namespace CORIOdiscover.ViewModels
         public ObservableCollection<CORIODeviceInfo> DeviceCollection => CORIOmaster.Core.Model.Instance.Devices;
 
         /// <summary>
-        /// A device came back or a scan was asked for: its accessibility is checked again, and its
+        /// A device was found, came back or a scan was asked for: its accessibility is checked, and its
         /// row shows the result.
         /// </summary>
         private async void OnDeviceIPUpdated(object sender, System.EventArgs e)

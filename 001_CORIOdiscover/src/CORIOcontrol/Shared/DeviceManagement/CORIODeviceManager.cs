@@ -174,7 +174,10 @@ namespace CORIOcontrol.Shared.DeviceManagement
                 var pulledInfo = await _PolledDevices.Take(); //if the device thread crashes, this thread will die
                 var existingInfo = LookupDevice(CORIOmaster.Core.Model.Instance.Devices, pulledInfo.SerialNumber);
                 if (existingInfo == null)
+                {
                     CORIOmaster.Core.Model.Instance.Devices.Add(pulledInfo);
+                    NotifyCORIODeviceIPUpdated(pulledInfo);
+                }
                 else
                 {
                     // let's not be so quick to change a fw update status
