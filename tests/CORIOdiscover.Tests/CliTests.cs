@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CORIOdiscover.CLI;
+using CORIOdiscover.Device;
 using CORIOdiscover.Helpers;
 using CORIOmaster.Core.Helpers;
 using Xunit;
@@ -73,6 +75,9 @@ namespace CORIOdiscover.Tests
                 }
             }
 
+            // The update clears the admin timeout while it runs, and gives back the one it found.
+            Assert.Equal("600", await AdminTimeoutAsync(device, 600));
+
             var (exitCode, output) = await Cli.RunAsync(TimeSpan.FromMinutes(15), "-u", device.SerialNumber, package);
 
             Assert.True(exitCode == 0, output + StandIn.Log);
@@ -83,7 +88,25 @@ namespace CORIOdiscover.Tests
             Assert.True(stages.Select(s => output.IndexOf(s)).SequenceEqual(stages.Select(s => output.IndexOf(s)).OrderBy(i => i)), output);
             Assert.Equal(firmware, File.ReadAllBytes(Path.Combine(StandIn.UploadFolder(device), "m406_05M.bin")));
             Assert.Equal("install m406_05M.bin", File.ReadAllText(Path.Combine(StandIn.UploadFolder(device), "install.txt")));
+            Assert.Equal("600", await AdminTimeoutAsync(device));
             File.Delete(package);
+        }
+
+        /// <summary>
+        /// The device's admin timeout, after setting it when a value is given.
+        /// </summary>
+        private static async Task<string> AdminTimeoutAsync(TestDevice device, int? value = null)
+        {
+            using (var controller = new DeviceController(device.Info(), new Logger(new FakeLoggerProvider())))
+            {
+                await controller.ConnectAsync();
+                await controller.LoginAsync("admin", "adminpw", CancellationToken.None);
+                if (value != null)
+                {
+                    await controller.SetPropertyAsync("System.Security", "Admin_Timeout", value);
+                }
+                return await controller.GetPropertyAsync("System.Security", "Admin_Timeout");
+            }
         }
     }
 }

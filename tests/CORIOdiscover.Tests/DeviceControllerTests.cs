@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,6 +10,8 @@ using CORIOdiscover.ViewModels;
 using CORIOmaster.Core.Helpers;
 using CORIOmaster.Core.Messaging;
 using CORIOmaster.Core.Messaging.Messages;
+using CORIOmaster.Core.Networking;
+using WebSocketSharp.Server;
 using Xunit;
 
 namespace CORIOdiscover.Tests
@@ -106,12 +109,98 @@ namespace CORIOdiscover.Tests
         }
 
         [Fact]
-        public void ReadsEventLinesWithQuotedValues()
+        public async Task ReadsEventLinesWithQuotedValues()
         {
             var e = CMEvent.FromEventMessage("!Event system,name_changed,\"Lobby, north\",2\r\n");
 
             Assert.Equal(("SYSTEM", "NAME_CHANGED"), (e.Category, e.EventName));
             Assert.Equal(new[] { "\"Lobby, north\"", "2" }, e.Values);
+
+            // A value whose closing quote was cut off is read as it stands, and at once.
+            var cut = "\"" + new string('a', 40);
+            var split = Task.Run(() => CMEvent.FromEventMessage("!Event system,name_changed," + cut + "\r\n"));
+            Assert.Equal(new[] { cut }, (await split.WaitAsync(TimeSpan.FromSeconds(10))).Values);
+        }
+
+        /// <summary>
+        /// MessageProcessor cancels its read when it stops; the read ends, and the connection
+        /// reads on for the next processor.
+        /// </summary>
+        [Theory]
+        [InlineData("Websocket")]
+        [InlineData("SignalR")]
+        public async Task ACancelledReadEndsAndTheNextOneReads(string name)
+        {
+            IConnection connection = name == "SignalR"
+                ? new SignalRConnection(StandIn.SignalR.Address, false)
+                : new WebSocketConnection(StandIn.Websocket.Address, 10001);
+            await connection.ConnectAsync();
+            try
+            {
+                using (var cts = new CancellationTokenSource())
+                {
+                    var read = connection.ReadLineAsync(cts.Token);
+                    cts.Cancel();
+                    await Assert.ThrowsAnyAsync<OperationCanceledException>(() => read.WaitAsync(TimeSpan.FromSeconds(10)));
+                }
+
+                var next = connection.ReadLineAsync(CancellationToken.None);
+                await connection.WriteLineAsync(CommandLanguage.Call(CommandLanguage.Connect, "admin", "adminpw"), CancellationToken.None);
+                Assert.Equal(CommandLanguage.EndOfReply + CommandLanguage.Delimiter, await next.WaitAsync(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                // Not awaited, as DeviceController.Disconnect does.
+                _ = connection.DisconnectAsync();
+            }
+        }
+
+        [Fact]
+        public async Task AReadFailsWhenTheDeviceDropsTheConnection()
+        {
+            var connection = new WebSocketConnection(StandIn.Restarts.Address, 10001);
+            await connection.ConnectAsync();
+            foreach (var command in new[] { CommandLanguage.Call(CommandLanguage.Connect, "admin", "adminpw"), CommandLanguage.Call(CommandLanguage.Restart) })
+            {
+                await connection.WriteLineAsync(command, CancellationToken.None);
+                Assert.Equal(CommandLanguage.EndOfReply + CommandLanguage.Delimiter, await connection.ReadLineAsync(CancellationToken.None));
+            }
+
+            var read = connection.ReadLineAsync(CancellationToken.None);
+
+            await Assert.ThrowsAsync<IOException>(() => read.WaitAsync(TimeSpan.FromSeconds(15)));
+        }
+
+        /// <summary>
+        /// A device's websocket that answers each command with a binary message before its text.
+        /// </summary>
+        public class SendsBinaryFirst : WebSocketBehavior
+        {
+            protected override void OnMessage(WebSocketSharp.MessageEventArgs e)
+            {
+                Send(new byte[] { 1, 2, 3 });
+                Send(CommandLanguage.EndOfReply + CommandLanguage.Delimiter);
+            }
+        }
+
+        [Fact]
+        public async Task AReadPassesOverBinaryMessages()
+        {
+            var server = new WebSocketServer("ws://127.0.0.1:80");
+            server.AddWebSocketService<SendsBinaryFirst>("/ws/cli/");
+            server.Start();
+            try
+            {
+                var connection = new WebSocketConnection("127.0.0.1", 10001);
+                await connection.ConnectAsync();
+                await connection.WriteLineAsync(CommandLanguage.Call(CommandLanguage.Logout), CancellationToken.None);
+
+                Assert.Equal(CommandLanguage.EndOfReply + CommandLanguage.Delimiter, await connection.ReadLineAsync(CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using CORIOcontrol.Shared.DeviceManagement;
+using CORIOcontrol.Shared.Helpers;
 using CORIOdiscover.DeviceManagement;
 using CORIOdiscover.Helpers;
 using CORIOdiscover.ViewModels;
@@ -83,6 +84,32 @@ namespace CORIOdiscover.Tests
             Assert.False(read.DeviceInfo.DhcpEnabled);
             Assert.Equal(("10.0.0.20", "255.255.0.0", "10.0.0.1"), (read.DeviceInfo.IPAddress.ToString(), read.DeviceInfo.IPSubnetMask.ToString(), read.DeviceInfo.IPGateway.ToString()));
             Assert.Equal(("2218031005149", "Lobby wall"), (read.DeviceInfo.SerialNumber, read.DeviceInfo.UserFriendlyName));
+        }
+
+        [Fact]
+        public void ReadsAVersion2Identify()
+        {
+            var bytes = new UdpDiscoveryV2Message(UdpDiscoveryMessage.CommandCode.CORIO_DP_CMD_IDENTIFY).ToByteArray();
+            var read = UdpDiscoveryMessageFactory.Create(bytes);
+
+            Assert.True(read.IsIdentify());
+            Assert.Null(read.DeviceInfo);
+        }
+
+        /// <summary>
+        /// The device manager takes all that discovery queued after each broadcast; a taker that
+        /// already waits on the queue is served by the next device all the same.
+        /// </summary>
+        [Fact]
+        public async Task TakeAllLeavesAWaitingTakerToTheNextAdd()
+        {
+            var queue = new AsyncProducerConsumerCollection<string>();
+            var taken = queue.Take();
+
+            Assert.Empty(queue.TakeAll());
+            queue.Add("2218031005149");
+
+            Assert.Equal("2218031005149", await taken.WaitAsync(TimeSpan.FromSeconds(10)));
         }
 
         [Fact]

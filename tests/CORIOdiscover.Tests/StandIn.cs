@@ -76,8 +76,10 @@ namespace CORIOdiscover.Tests
         public static readonly TestDevice Update = new TestDevice("127.0.0.17", "2220010000017", "CORIOmaster", "C3-540", "Hall", "406_05", standby: true);
         public static readonly TestDevice Network = new TestDevice("127.0.0.18", "2220010000018", "CORIOmatrix", "C3-340", "Training room", "350_01");
         public static readonly TestDevice Resolutions = new TestDevice("127.0.0.19", "2220010000019", "CORIOmaster", "C3-540", "Control desk", "350_01");
+        public static readonly TestDevice Restarts = new TestDevice("127.0.0.20", "2220010000020", "CORIOmaster", "C3-540", "Stage", "450_03");
+        public static readonly TestDevice Cancelled = new TestDevice("127.0.0.21", "2220010000021", "CORIOmaster", "C3-540", "Lounge", "350_01");
 
-        private static readonly TestDevice[] All = { ListedMaster, ListedMaster2, RawTcp, Websocket, SignalR, SecureWebsocket, SecureSignalR, Update, Network, Resolutions };
+        private static readonly TestDevice[] All = { ListedMaster, ListedMaster2, RawTcp, Websocket, SignalR, SecureWebsocket, SecureSignalR, Update, Network, Resolutions, Restarts, Cancelled };
 
         private static readonly Lazy<Process> Process = new Lazy<Process>(Start);
         private static readonly StringBuilder Output = new StringBuilder();

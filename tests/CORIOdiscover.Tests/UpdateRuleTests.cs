@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CORIOdiscover.Core.Device;
 using CORIOdiscover.Helpers;
+using CORIOmaster.Core.Device;
 using CORIOmaster.Core.Helpers;
 using CORIOdiscover.Variants;
 using Xunit;
@@ -53,6 +56,38 @@ namespace CORIOdiscover.Tests
 
             Assert.Equal(new[] { UpdateStates.Login, UpdateStates.CheckFileName, UpdateStates.Failed }, states.ConvertAll(s => s.UpdateState));
             Assert.Equal("Incorrect firmware file m350_01R_update for C3-540 (CORIOmaster).", states[2].FailReason);
+        }
+
+        /// <summary>
+        /// Once the firmware update has started, the update waits for the device manager to see
+        /// the device come back; none runs here, so only a cancel ends that wait.
+        /// </summary>
+        [Fact]
+        public async Task ACancelEndsTheWaitForTheUpdatedDevice()
+        {
+            StandIn.EnsureStarted();
+            var device = StandIn.Cancelled.Info();
+            var package = Path.Combine(Path.GetTempPath(), $"m350_02M_{Guid.NewGuid():N}.zip");
+            using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
+            using (var entry = zip.CreateEntry("m350_02M.bin").Open())
+            {
+                entry.Write(new byte[3000]);
+            }
+            var states = new List<UpdateStates>();
+            using (var cts = new CancellationTokenSource())
+            using (var manager = new UpdateManager(device, package, false, new Logger(new FakeLoggerProvider())) { UserName = "admin", UserPassword = "adminpw" })
+            {
+                manager.UpdateStateChanged += (sender, e) => states.Add(e.UpdateState);
+                var update = manager.PerformUpdate(cts.Token);
+                await StandIn.WaitForAsync(() => device.FirmwareUpdateState == CORIODeviceInfo.FirmwareUpdateStatus.MainUpdateActive, "the firmware update");
+                await Task.Delay(2000);
+
+                cts.Cancel();
+
+                Assert.Same(update, await Task.WhenAny(update, Task.Delay(TimeSpan.FromSeconds(30))));
+            }
+            Assert.Equal(UpdateStates.UpdateFirmware, states.Last());
+            File.Delete(package);
         }
     }
 }

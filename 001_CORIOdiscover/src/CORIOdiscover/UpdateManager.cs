@@ -159,9 +159,9 @@ namespace CORIOdiscover
 
                 Logger.Log(UpdateCategory, "Stage -> Check firmware compatibility", true);
 
-                // This login clears Admin_Timeout to 0 by default. The value is written back near
-                // the end of the update.
-                await ReconnectToDeviceAndLogin(UserName, UserPassword, ct);
+                // This login stores Admin_Timeout and then clears it to 0. The stored value is
+                // written back near the end of the update.
+                await ReconnectToDeviceAndLogin(UserName, UserPassword, ct, true);
                 string serialNumber = _deviceToUpdate.SerialNumber;
 
                 if (!IsSerialNumberValid(serialNumber))
@@ -241,7 +241,7 @@ namespace CORIOdiscover
                     Logger.Log(UpdateCategory, "Stage -> Update Media_4K modules -> Wait for AVIP update", true);
                     ct.ThrowIfCancellationRequested();
 
-                    _deviceComms.Disconnect();
+                    _deviceComms.Dispose();
                     _deviceComms = null;
                     await WaitForUpdateToComplete(ct);
                     ct.ThrowIfCancellationRequested();
@@ -267,6 +267,8 @@ namespace CORIOdiscover
 
                     await RestoreDeviceSettings(ct);
                     ct.ThrowIfCancellationRequested();
+                    // The backup was taken with the admin timeout cleared
+                    await ResetAdminTimeout(ct);
 
                     await RebootDevice(ct);
                     ct.ThrowIfCancellationRequested();
@@ -618,7 +620,8 @@ namespace CORIOdiscover
                         fileTransferDuration.Start();
                         // Sent under the entry's leaf name. Entries with the same name in
                         // different zip folders go to the same remote file name.
-                        TFTPClient.Upload(new IPEndPoint(ipAddress, Port), file.Open(), file.Name, settings);
+                        using (var stream = file.Open())
+                            TFTPClient.Upload(new IPEndPoint(ipAddress, Port), stream, file.Name, settings);
                         fileTransferDuration.Reset();
                     }, TaskCreationOptions.LongRunning);
                     Logger.Log(UpdateCategory, "Uploading file: " + file.FullName + " done", false);
@@ -636,13 +639,14 @@ namespace CORIOdiscover
             // Example: 2,500,000 of 10,000,000 bytes gives initial 2500, full 10000, 25 %, and
             // "(2500/10000 Kb)". Integer division drops the remainder, and a full of 0 is shown as
             // "?".
-            var initial = e.Transferred >= 1000 ? e.Transferred / 1000 : e.Transferred;
+            // Both are in the unit of the file's length, which the label names.
+            var initial = _fileLength >= 1000 ? e.Transferred / 1000 : e.Transferred;
             var full = _fileLength >= 1000 ? _fileLength / 1000 : _fileLength;
 
 			double percentage = Math.Round((e.Transferred > 0) ? (100.0 * e.Transferred) / _fileLength : 0.0, 0);
 
 			string details = string.Format("({0}/{1} {2})", initial,
-                (full == 0) ? "?" : full.ToString(), (full >= 1000) ? "Kb" : "bytes");
+                (full == 0) ? "?" : full.ToString(), (_fileLength >= 1000) ? "Kb" : "bytes");
 
 			OnProgressUpdated(new ProgressEventArgs(percentage, details));
 		}
@@ -656,9 +660,9 @@ namespace CORIOdiscover
         private async Task WaitForUpdateToComplete(CancellationToken ct)
         {
             // Returns only after code outside this method sets FirmwareUpdateState back to
-            // NoUpdatePending. It polls every 5 s with no upper limit and does not observe ct.
+            // NoUpdatePending, or ends when ct is cancelled. It polls every 5 s with no upper limit.
             while (_deviceToUpdate.FirmwareUpdateState != CORIODeviceInfo.FirmwareUpdateStatus.NoUpdatePending)
-                await Task.Delay(5000);
+                await Task.Delay(5000, ct);
         }
 
         private async Task StartTFTPService(CancellationToken ct)
@@ -688,8 +692,9 @@ namespace CORIOdiscover
                 return false;
             }
 
-            // login again as user might want to collapse menus
-            await ReconnectToDeviceAndLogin(DefaultUserName, DefaultPassword, ct, true, true);
+            // login again as user might want to collapse menus; the device still holds the
+            // cleared admin timeout, so the stored one is kept
+            await ReconnectToDeviceAndLogin(DefaultUserName, DefaultPassword, ct, false, true);
 
             // If API version is < MinimumSupportedAVIPAPIVersion do not perform update and return false.
             if (!await ValidateAPIVersion(MinimumSupportedAVIPAPIVersion))
@@ -830,8 +835,8 @@ namespace CORIOdiscover
         }
         /// <summary>
         /// One handler serves both the module update wait and the power-resume wait. Only the first
-        /// value of an event is read. SetResult on a source that has already completed throws, so a
-        /// repeated READY, UPDATEFAILED or RESUMED event raises an exception inside this handler.
+        /// value of an event is read. A repeated event, or one for the wait that is not running,
+        /// changes nothing.
         /// </summary>
         private void _deviceComms_EventDetected(object sender, CMEventArgs args)
         {
@@ -845,11 +850,11 @@ namespace CORIOdiscover
                             switch (evt.Values[0].ToUpperInvariant())
                             {
                                 case "READY":
-                                    _avipUpdateTcs.SetResult(true);
+                                    _avipUpdateTcs?.TrySetResult(true);
                                     break;
 
                                 case "UPDATEFAILED":
-                                    _avipUpdateTcs.SetResult(false);
+                                    _avipUpdateTcs?.TrySetResult(false);
                                     break;
                             }
                             break;
@@ -858,7 +863,7 @@ namespace CORIOdiscover
                             switch (evt.Values[0].ToUpperInvariant())
                             {
                                 case "RESUMED":
-                                    _powermodeResumeTcs.SetResult(true);
+                                    _powermodeResumeTcs?.TrySetResult(true);
                                     break;
                             }
                             break;
@@ -870,14 +875,14 @@ namespace CORIOdiscover
         private async Task WaitForDeviceReboot(CancellationToken ct)
         {
             int retryCount = 0;
-            await Task.Delay(_waitForRebootInitialWait);
+            await Task.Delay(_waitForRebootInitialWait, ct);
             
             // The loop runs while retryCount is 0 to 30, which is 31 waits. Worst case: 120 s
             // initial + 31 × 30 s = 1050 s, about 17.5 minutes, before the reboot exception.
-            // ConnectionState must be updated elsewhere, and ct is not observed.
+            // ConnectionState must be updated elsewhere; a cancel ends the wait.
             while (_deviceToUpdate.ConnectionState != CORIODeviceInfo.ConnectionStates.Connected && retryCount <= _maxWaitRetires)
             {
-                await Task.Delay(_waitForRebootMS);
+                await Task.Delay(_waitForRebootMS, ct);
                 retryCount++;
             }
 
@@ -925,9 +930,10 @@ namespace CORIOdiscover
             }
             else if (version.StartsWith("V1."))
             {
+                // V1.40.00 gives 14000, read below as major 140 and minor 00
                 var startIndex = version.IndexOf('.') + 1;
                 var endIndex = version.IndexOf('.', startIndex);
-                v = version.Substring(startIndex, (endIndex - startIndex));
+                v = "1" + version.Substring(startIndex, (endIndex - startIndex)) + version.Substring(endIndex + 1);
             }
             else
             {

@@ -499,9 +499,9 @@ namespace CORIOmaster.Core.Device
             get
             {
                 // The required field rate drives the reduced-blanking clock directly. The result
-                // is floored to CLOCK_STEP and then scaled by the factor, so a factored clock may
-                // fall off the step grid.
-                return CLOCK_STEP * Math.Floor(V_FIELD_RATE_RQD * TOTAL_V_LINES * TOTAL_PIXELS / 1000 / 1000 / CLOCK_STEP) * factor;
+                // is scaled by the factor and then floored to CLOCK_STEP, so it stays on the step
+                // grid.
+                return CLOCK_STEP * Math.Floor(V_FIELD_RATE_RQD * TOTAL_V_LINES * TOTAL_PIXELS / 1000 / 1000 * factor / CLOCK_STEP);
             }
         }
 

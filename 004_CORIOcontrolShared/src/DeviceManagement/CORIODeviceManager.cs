@@ -285,11 +285,11 @@ namespace CORIOcontrol.Shared.DeviceManagement
 
             _RequestDeviceScan = true;
 
-            // Copied into a local first would avoid a race; as written, the poller may clear the
-            // field between the check and the Interrupt.
-            if (_PollIntervalWaitThread != null)
+            // Copied into a local first, as the poller may clear the field at any time.
+            var pollIntervalWaitThread = _PollIntervalWaitThread;
+            if (pollIntervalWaitThread != null)
             {
-                _PollIntervalWaitThread.Interrupt();
+                pollIntervalWaitThread.Interrupt();
             }
         }
     }

@@ -57,7 +57,8 @@ namespace CORIOcontrol.Shared.Helpers
         }
 
         /// <summary>
-        /// Take all enqueued elements at once, clearing the queue and the pending waiters.
+        /// Take all enqueued elements at once, clearing the queue; pending waiters stay queued for
+        /// the next Add.
         /// </summary>
         /// <returns></returns>
         public List<T> TakeAll()
@@ -66,9 +67,6 @@ namespace CORIOcontrol.Shared.Helpers
             {
                 List<T> toReturn = _collection.ToList();
                 _collection.Clear();
-                // Pending Take tasks are dropped and never complete, so any awaiter on this
-                // collection stalls for good.
-                _waiting.Clear();
                 return toReturn;
             }
         }

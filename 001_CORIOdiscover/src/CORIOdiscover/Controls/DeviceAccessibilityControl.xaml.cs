@@ -28,8 +28,8 @@ namespace CORIOdiscover.Controls
         }
 
         /// <summary>
-        /// Runs only when the stored value actually changes, so the default Verifying never reaches
-        /// UpdateState and all four elements stay collapsed until State gets another value.
+        /// Runs only when the stored value actually changes, so the constructor shows the default
+        /// Verifying itself.
         /// </summary>
         static void OnStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -42,6 +42,7 @@ namespace CORIOdiscover.Controls
         public DeviceAccessibilityControl()
         {
             InitializeComponent();
+            UpdateState(State);
         }
 
         /// <summary>

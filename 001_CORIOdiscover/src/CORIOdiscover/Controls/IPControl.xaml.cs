@@ -10,8 +10,8 @@ namespace CORIOdiscover.Controls
     public partial class IPControl : UserControl
     {
         /// <summary>
-        /// Set just before a box edit writes IP, so the resulting OnIPChanged call skips re-parsing
-        /// and does not write the boxes back while they are being edited.
+        /// Set while a box edit writes IP, so the resulting OnIPChanged call skips re-parsing and
+        /// does not write the boxes back while they are being edited.
         /// </summary>
         private bool setFromCode;
 
@@ -62,8 +62,8 @@ namespace CORIOdiscover.Controls
         {
             if(d is IPControl target)
             {
-                // The flag is consumed by the first change notification that follows and is then
-                // cleared, so any later outside assignment is parsed normally.
+                // The flag is set only while a box edit writes IP, so any outside assignment is
+                // parsed normally.
                 if (target.setFromCode)
                 {
                     target.setFromCode = false;
@@ -133,10 +133,14 @@ namespace CORIOdiscover.Controls
 
         private void OnValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
+            // While a box is empty IP keeps the last whole address, as OnIPChanged does not parse
+            // text written here.
+            if (IPSection1.Value == null || IPSection2.Value == null || IPSection3.Value == null || IPSection4.Value == null)
+                return;
             setFromCode = true;
-            // An empty box has a null Value, whose ToString gives an empty string, so the result
-            // can look like "10..0.1"; OnIPChanged does not parse text written here.
             IP = IPSection1.Value.ToString() + "." + IPSection2.Value.ToString() + "." + IPSection3.Value.ToString() + "." + IPSection4.Value.ToString();
+            // Cleared here too, for an address equal to IP raises no change to clear it
+            setFromCode = false;
         }
         #endregion
     }

@@ -8,9 +8,10 @@ namespace CORIOdiscover.Helpers
     {
         /// <summary>
         /// Each match is one field plus its leading comma: either a quoted field that may hold
-        /// doubled quotes, or any run without commas. "a,,b" gives "a", "", "b".
+        /// doubled quotes, or any run without commas. "a,,b" gives "a", "", "b". The quoted field
+        /// is read one character at a time, so a field without its closing quote fails quickly.
         /// </summary>
-        private static Regex csvSplit = new Regex(@"(?:^|,)(""(?:[^""]+|"""")*""|[^,]*)");
+        private static Regex csvSplit = new Regex(@"(?:^|,)(""(?:[^""]|"""")*""|[^,]*)");
 
         public static string[] SplitCSV(this string input)
         {

@@ -2,6 +2,7 @@ using CORIOmaster.Core.Networking;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -250,9 +251,12 @@ namespace CORIOdiscover.Networking
                 // Check for cancellation
                 ct.ThrowIfCancellationRequested();
 
-                // Wait to read
-                await _inputChannel.WaitToReadAsync();
-                read = await _inputChannel.ReadAsync();
+                // Wait to read; the channel completes when the device closes the connection
+                if (!await _inputChannel.WaitToReadAsync(ct))
+                {
+                    throw new IOException($"{Name} closed the connection");
+                }
+                read = await _inputChannel.ReadAsync(ct);
                 buffer.Append(read);
                 
             }

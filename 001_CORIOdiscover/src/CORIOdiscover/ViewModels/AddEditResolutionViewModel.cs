@@ -27,14 +27,13 @@ namespace CORIOdiscover.ViewModels
 
                 if (_resolution != null)
                 {
-                    // A new lambda is a different delegate, so this removal does not detach the
-                    // handler added earlier; the old Resolution keeps raising into this view
-                    // model.
-                    _resolution.ErrorsChanged -= (s, e) => SyncErrors(s, e);
+                    // The method group compares equal to the one added, so the old Resolution
+                    // stops raising into this view model.
+                    _resolution.ErrorsChanged -= SyncErrors;
                 }
                 _resolution = value;                
                 // Assigning null throws here, so the constructor needs a non-null resolution.
-                _resolution.ErrorsChanged += (s, e) => SyncErrors(s, e);
+                _resolution.ErrorsChanged += SyncErrors;
 
                 OnPropertyChanged(nameof(Resolution));         
                 

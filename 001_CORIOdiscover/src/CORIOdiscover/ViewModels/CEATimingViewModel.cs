@@ -154,7 +154,7 @@ namespace CORIOdiscover.ViewModels {
 			_resolutions.Add(new Resolution("1920x1080i120-CE46" ,148.500M, 1920,148,44,88, 1080,30,10,5, SyncPolarity.POSITIVE, SyncPolarity.POSITIVE, ScanTypes.Interlaced, 1000, 46, "16:9", true));
 			_resolutions.Add(new Resolution("1280x720p119-CE47" ,148.352M, 1280,220,40,110, 720,20,5,5, SyncPolarity.POSITIVE, SyncPolarity.POSITIVE, ScanTypes.Progressive, 1001, 47, "16:9", true));
 			_resolutions.Add(new Resolution("1280x720p120-CE47" ,148.500M, 1280,220,40,110, 720,20,5,5, SyncPolarity.POSITIVE, SyncPolarity.POSITIVE, ScanTypes.Progressive, 1000, 47, "16:9", true));
-			_resolutions.Add(new Resolution("720x480p119-CE48" ,54.000M, 720,60,62,16, 480,30,6,9, SyncPolarity.NEGATIVE, SyncPolarity.NEGATIVE, ScanTypes.Progressive, 1001, 48, "16:9", true));
+			_resolutions.Add(new Resolution("720x480p119-CE48" ,54.000M, 720,60,62,16, 480,30,6,9, SyncPolarity.NEGATIVE, SyncPolarity.NEGATIVE, ScanTypes.Progressive, 1001, 48, "4:3", true));
 			_resolutions.Add(new Resolution("720x480p120-CE48" ,54.054M, 720,60,62,16, 480,30,6,9, SyncPolarity.NEGATIVE, SyncPolarity.NEGATIVE, ScanTypes.Progressive, 1000, 48, "4:3", true));
 			_resolutions.Add(new Resolution("720x480p119-CE49" ,54.000M, 720,60,62,16, 480,30,6,9, SyncPolarity.NEGATIVE, SyncPolarity.NEGATIVE, ScanTypes.Progressive, 1001, 49, "16:9", true));
 			_resolutions.Add(new Resolution("720x480p120-CE49" ,54.054M, 720,60,62,16, 480,30,6,9, SyncPolarity.NEGATIVE, SyncPolarity.NEGATIVE, ScanTypes.Progressive, 1000, 49, "16:9", true));
@@ -184,7 +184,7 @@ namespace CORIOdiscover.ViewModels {
 			// 297 MHz over 2200*1125 gives 120 Hz, twice the clock of the 60 Hz row with the same
 			// blanking.
 			_resolutions.Add(new Resolution("1920x1080p120-CE63" ,297.000M, 1920,148,44,88, 1080,36,5,4, SyncPolarity.POSITIVE, SyncPolarity.POSITIVE, ScanTypes.Progressive, 1000, 63, "16:9", true));
-			_resolutions.Add(new Resolution("1920x1080p119-CE63" ,296.703M, 1920,148,44,88, 1080,36,5,4, SyncPolarity.POSITIVE, SyncPolarity.POSITIVE, ScanTypes.Progressive, 1001, 78, "16:9", false));
+			_resolutions.Add(new Resolution("1920x1080p119-CE63" ,296.703M, 1920,148,44,88, 1080,36,5,4, SyncPolarity.POSITIVE, SyncPolarity.POSITIVE, ScanTypes.Progressive, 1001, 63, "16:9", false));
 			// The vertical blanking here is 31,10,4 rather than 36,5,4. The total is still 1125
 			// lines, so 297 MHz over 2640*1125 gives 100 Hz.
 			_resolutions.Add(new Resolution("1920x1080p100-CE64" ,297.000M, 1920,148,44,528, 1080,31,10,4, SyncPolarity.POSITIVE, SyncPolarity.POSITIVE, ScanTypes.Progressive, 1000, 64, "16:9", true));

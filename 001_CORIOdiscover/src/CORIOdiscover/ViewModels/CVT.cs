@@ -146,9 +146,7 @@ namespace CORIOdiscover.ViewModels
             // factor instead.
             _verticalFrequency = Math.Round(Resolution.VerticalFrequency);
             _scanType = Resolution.ScanType;
-            // The property setter is used here, so it runs ApplyTiming before the factor is
-            // recomputed below. The standard model writes the field instead.
-            Aspect = Resolution.Aspect;
+            _aspect = Resolution.Aspect;
 
             _factor = CalculateFactorFromVerticalFrequency();
 

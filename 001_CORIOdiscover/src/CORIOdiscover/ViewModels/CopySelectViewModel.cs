@@ -33,9 +33,10 @@ namespace CORIOdiscover.ViewModels
                 _customResolution.Add(res.Number.ToString() + "   " + res.Name);
             }
 
-            // Throws when the unit has no custom resolutions. This writes the field directly, so
-            // the button text keeps its default until a selection is made.
-            _copytoResolution = _customResolution[0];
+            // The first slot is selected through the setter, so the index and the button text
+            // follow it. With no custom resolutions nothing is selected.
+            if (_customResolution.Count > 0)
+                CopytoResolution = _customResolution[0];
         }
 
         private string _copytoResolution;
@@ -63,7 +64,7 @@ namespace CORIOdiscover.ViewModels
 
 
         /// <summary>
-        /// 1000 matches the default button text and is replaced on the first selection.
+        /// 1000 matches the default button text and is replaced when a slot is selected.
         /// </summary>
         private int _copytoIndex = 1000;
         public int CopytoIndex

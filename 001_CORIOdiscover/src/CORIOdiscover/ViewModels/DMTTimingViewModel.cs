@@ -133,7 +133,7 @@ namespace CORIOdiscover.ViewModels
             _resolutions.Add(new Resolution("1792x1344p75-DM3F", 261M, 1792, 352, 216, 96, 1344, 69, 3, 1, SyncPolarity.Low, SyncPolarity.Hi, ScanTypes.Progressive, 1000, 0, "", false));
             _resolutions.Add(new Resolution("1792x1344p120-RB-DM40", 333.25M, 1792, 80, 32, 48, 1344, 72, 4, 3, SyncPolarity.Hi, SyncPolarity.Low, ScanTypes.Progressive, 1000, 0, "", false));
             _resolutions.Add(new Resolution("1856x1392p60-DM41", 218.25M, 1856, 352, 224, 96, 1392, 43, 3, 1, SyncPolarity.Low, SyncPolarity.Hi, ScanTypes.Progressive, 1000, 0, "", false));
-            _resolutions.Add(new Resolution("1856x1392p75-DM42", 288M, 1856, 352, 224, 128, 1392, 101, 4, 3, SyncPolarity.Low, SyncPolarity.Hi, ScanTypes.Progressive, 1000, 0, "", false));
+            _resolutions.Add(new Resolution("1856x1392p75-DM42", 288M, 1856, 352, 224, 128, 1392, 104, 3, 1, SyncPolarity.Low, SyncPolarity.Hi, ScanTypes.Progressive, 1000, 0, "", false));
             _resolutions.Add(new Resolution("1856x1392p120-RB-DM43", 356.5M, 1856, 80, 32, 48, 1392, 75, 4, 3, SyncPolarity.Hi, SyncPolarity.Low, ScanTypes.Progressive, 1000, 0, "", false));
             _resolutions.Add(new Resolution("1920x1200p60-RB-DM44", 154M, 1920, 80, 32, 48, 1200, 26, 6, 3, SyncPolarity.Hi, SyncPolarity.Low, ScanTypes.Progressive, 1000, 0, "16:10", true));
             _resolutions.Add(new Resolution("1920x1200p60-DM45", 193.25M, 1920, 336, 200, 136, 1200, 36, 6, 3, SyncPolarity.Low, SyncPolarity.Hi, ScanTypes.Progressive, 1000, 0, "", false));

@@ -80,8 +80,8 @@ namespace CORIOdiscover.ViewModels
         }
 
         /// <summary>
-        /// Disables every row's buttons so only one device write runs at a time; if the awaited
-        /// write throws, the buttons stay disabled.
+        /// Disables every row's buttons so only one device write runs at a time; the commands
+        /// enable them again once the write has ended, whether or not it failed.
         /// </summary>
         private void SetAllButtonEnable(bool bEnable)
         {
@@ -106,6 +106,15 @@ namespace CORIOdiscover.ViewModels
                 }
             }
             return window;
+        }
+
+        /// <summary>
+        /// Tells the user that the device did not take a change, and why.
+        /// </summary>
+        private void ShowWriteFailed(Exception ex)
+        {
+            var reason = ex is CORIOUpdateException update ? update.ErrorMessage : ex.Message;
+            MessageBox.Show(GetResolutionEditorParentWindow(), "The device did not take the change:\n\n" + reason, "Resolution not saved", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         #region Command handle
@@ -133,8 +142,9 @@ namespace CORIOdiscover.ViewModels
                 // even after the user confirms.
                 if (result && Resolution.Number >= 1000)
                 {
-                    // The local entry is reset before the device call, so a failed write leaves
-                    // the list showing defaults.
+                    // The local entry is reset before the device call, which sends its name; a
+                    // failed write puts the values back.
+                    Resolution resolutionNotReset = new Resolution(Resolution);
                     Resolution.ResetCustomResolution();
 
                     try
@@ -145,7 +155,15 @@ namespace CORIOdiscover.ViewModels
 
                         ResetContent = "......";
 
-                        await _parent.ReadingRes.DoResetResolution(Resolution, _parent._cts.Token);
+                        try
+                        {
+                            await _parent.ReadingRes.DoResetResolution(Resolution, _parent._cts.Token);
+                        }
+                        catch (Exception ex)
+                        {
+                            Resolution.Update(resolutionNotReset, 0);
+                            ShowWriteFailed(ex);
+                        }
 
                         ResetContent = "Reset";
 
@@ -204,7 +222,16 @@ namespace CORIOdiscover.ViewModels
 
                             EditContent = "......";
 
-                            await _parent.ReadingRes.DoUpdateResolution(Resolution, resolutionNotEdit,false,_parent._cts.Token);
+                            try
+                            {
+                                await _parent.ReadingRes.DoUpdateResolution(Resolution, resolutionNotEdit,false,_parent._cts.Token);
+                            }
+                            catch (Exception ex)
+                            {
+                                // The device kept the values from before the edit
+                                Resolution.Update(resolutionNotEdit, 0);
+                                ShowWriteFailed(ex);
+                            }
 
                             SetAllButtonEnable(true);
 
@@ -302,8 +329,9 @@ namespace CORIOdiscover.ViewModels
                             // line throws into the catch before any device write.
                             var selectedItem = _parent.ResolutionViewModels.FirstOrDefault(r => r.Resolution.Number == copytoIndex);  //update the ResolutionViewModel.Resolution
 
-                            // The local row is updated before the device write, so a failed write
-                            // still shows the copied values.
+                            // The local row is updated before the device write; a failed write
+                            // puts its old values back.
+                            Resolution resolutionNotCopied = new Resolution(selectedItem.Resolution);
                             selectedItem.Resolution.Update(resolutionToEdit,0);
 
                             SetAllButtonEnable(false);
@@ -311,7 +339,15 @@ namespace CORIOdiscover.ViewModels
                             selectedItem.EditContent = "......";
                             CopyContent = "......";
 
-                            await _parent.ReadingRes.DoUpdateResolution(resolutionToEdit, resolutionNotEdit, true, _parent._cts.Token);
+                            try
+                            {
+                                await _parent.ReadingRes.DoUpdateResolution(resolutionToEdit, resolutionNotEdit, true, _parent._cts.Token);
+                            }
+                            catch (Exception ex)
+                            {
+                                selectedItem.Resolution.Update(resolutionNotCopied, 0);
+                                ShowWriteFailed(ex);
+                            }
 
                             CopyContent = "Copy";
 

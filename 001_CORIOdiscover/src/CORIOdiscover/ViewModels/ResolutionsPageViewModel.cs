@@ -121,11 +121,18 @@ namespace CORIOdiscover.ViewModels
 
                 await _readingRes.DoRead(_cts.Token);
 
-                // Stays true if the read throws or is cancelled, since the exception skips this
-                // line.
                 IsLoading = false;
             }
-            catch (Exception) { /*Do nothing*/ }
+            catch (Exception ex)
+            {
+                IsLoading = false;
+                // Said only while the page is open: leaving it cancels the read.
+                if (_cts?.IsCancellationRequested != true)
+                {
+                    var reason = ex is CORIOUpdateException update ? update.ErrorMessage : ex.Message;
+                    System.Windows.MessageBox.Show("The resolutions could not be read from the device:\n\n" + reason, "Resolution editor", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                }
+            }
         }
 
         protected override async void OnExit()

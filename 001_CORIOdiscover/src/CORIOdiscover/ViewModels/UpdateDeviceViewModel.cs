@@ -311,6 +311,8 @@ namespace CORIOdiscover.ViewModels
         protected void Update()
         {
             // A new token source is created on every call, and CanCloseWindow cancels through it.
+            // The one of an earlier update, which has ended, is released.
+            _cts?.Dispose();
             _cts = new CancellationTokenSource();
 
             //If the device is already in standby mode, a dialog will pop up asking whether to exit standby mode
@@ -330,6 +332,8 @@ namespace CORIOdiscover.ViewModels
 
             if (isShowDialog)
             {
+                // The manager of an earlier update has ended and raises no more events.
+                _manager?.Dispose();
                 _manager = new UpdateManager(_deviceToUpdate, UpdatePackagePath, SaveSettings, Logger, standbyAfterUpdate);
 
                 _manager.UpdateStateChanged += new EventHandler<UpdateEventArgs>(manager_UpdateStateChnaged);
@@ -455,13 +459,14 @@ namespace CORIOdiscover.ViewModels
         void _manager_ProgressUpdated(object sender, ProgressEventArgs e)
         {
             // When raised off the UI thread, this handler queues another call to itself on the
-            // application dispatcher.
+            // application dispatcher and leaves the properties to that call.
             if (!Application.Current.Dispatcher.CheckAccess())
             {
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     _manager_ProgressUpdated(sender, e);
                 }));
+                return;
             }
             SendFileProgress = e.ProgressStatus;
             SendFilePercentage = e.ProgressPercentage.ToString();
@@ -477,6 +482,7 @@ namespace CORIOdiscover.ViewModels
                 {
                     _manager_SendFileChanged(sender, e);
                 }));
+                return;
             }
             SendFileCount = String.Format("{0} of {1}",  e.CurrentFileNumber, e.TotalFiles);
         }

@@ -42,12 +42,14 @@ namespace CORIOcontrol.Shared.DeviceManagement
         public UdpDiscoveryV2Message(byte[] message)
             : base(message)
         {
+            // An identify packet carries only the header, so there are no version 2 fields to read.
+            if (DeviceInfo == null)
+                return;
+
             // The base constructor has already consumed the first 160 bytes, which is where the
             // version 2 fields start.
             int index = 160;    // skip version, size, command, IP info
 
-            // DeviceInfo is null when the base parsed an identify packet, so only non-identify
-            // version 2 packets can reach this line safely.
             DeviceInfo.IsSecureConnection = (UdpMessageHelper.GetUint8(message, ref index) != 0);
             DeviceInfo.PowerMode = (PowerMode)UdpMessageHelper.GetUint8(message, ref index);
             // Reads offsets 162 to 177 as a 16-byte model number.

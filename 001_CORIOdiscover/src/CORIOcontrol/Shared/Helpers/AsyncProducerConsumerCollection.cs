@@ -46,8 +46,7 @@ namespace CORIOcontrol.Shared.Helpers
                 var localCollectionList = _collection.ToList();
                 _collection.Clear();
 
-                // must clear this one as well
-                _waiting.Clear();
+                // Waiting takers stay queued for the next Add.
 
                 return localCollectionList;
             }

@@ -14,7 +14,6 @@ namespace CORIOgrapher.WPF.Networking
     public class WebSocketAsync
     {
         private WebSocket _ws;
-        private CancellationToken _readCt;
 
         private TaskCompletionSource<bool> _connectTcs;
         private TaskCompletionSource<bool> _closeTcs;
@@ -58,11 +57,16 @@ namespace CORIOgrapher.WPF.Networking
         {
             try
             {
-                await _reading.WaitAsync(_readCt);
-                // Ignores data that is not text
+                // Waits for a read, however long; a cancelled read leaves the message for the next
+                await _reading.WaitAsync();
+                // Ignores data that is not text, and leaves the read to the next message
                 if (e.IsText)
                 {
                     _readTcs.SetResult(e.Data);
+                }
+                else
+                {
+                    _reading.Release();
                 }
             }
             catch (TaskCanceledException)
@@ -88,11 +92,19 @@ namespace CORIOgrapher.WPF.Networking
             {
                 _connectTcs.SetException(new Exception($"{e.Reason} ({e.Code})"));
             }
+
+            // A read still waiting fails, as no message follows the close
+            if (_reading.Wait(0))
+            {
+                _readTcs.TrySetException(new IOException($"The connection closed: {e.Reason} ({e.Code})"));
+            }
         }
 
         public Task ConnectAsync()
         {
-            _connectTcs = new TaskCompletionSource<bool>();
+            // The caller goes on after OnOpen has returned: a message that arrives while the library
+            // is still in OnOpen is never handed on, nor is any after it.
+            _connectTcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             Task.Run(() => _ws.Connect());
             return _connectTcs.Task;
         }
@@ -104,10 +116,18 @@ namespace CORIOgrapher.WPF.Networking
 
         public Task<String> ReadAsync(CancellationToken ct, String delimiter = "\r\n")
         {
-            _readCt = ct;
-            _readTcs = new TaskCompletionSource<String>();
+            var readTcs = _readTcs = new TaskCompletionSource<String>();
             _reading.Release();
-            return _readTcs.Task;
+            // A cancelled read takes its permit back, unless a message has taken it already
+            var cancelled = ct.Register(() =>
+            {
+                if (_reading.Wait(0))
+                {
+                    readTcs.TrySetCanceled(ct);
+                }
+            });
+            readTcs.Task.ContinueWith(t => cancelled.Dispose());
+            return readTcs.Task;
         }
 
         public Task CloseAsync(CloseStatusCode closeCode)

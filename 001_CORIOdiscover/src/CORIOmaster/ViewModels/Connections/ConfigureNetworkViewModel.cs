@@ -129,8 +129,17 @@ namespace CORIOmaster.ViewModels.Connections
         {
             get
             {
-                return IsDHCP || ((IPAddress != IPNone) && (IPGateway != IPNone) && (IPSubnetMask != IPNone));
+                return IsDHCP || ((IPAddress != IPNone) && (IPGateway != IPNone) && (IPSubnetMask != IPNone)
+                    && IsAddress(IPAddress) && IsAddress(IPGateway) && IsAddress(IPSubnetMask));
             }
+        }
+
+        /// <summary>
+        /// True for text that Configure can read as an IPv4 address.
+        /// </summary>
+        private static bool IsAddress(string text)
+        {
+            return System.Net.IPAddress.TryParse(text, out var address) && address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork;
         }
 
         public RelayCommand ConfigureCommand
