@@ -30,12 +30,26 @@ namespace CORIOmaster.Core.Networking
         /// </summary>
         public static IPAddressHolder Parse(string address)
         {
-            var bytes = IPAddress.Parse(address).GetAddressBytes();
-            if (bytes.Length != 4)
+            if (!TryParse(address, out var holder))
             {
                 throw new System.FormatException($"'{address}' is not an IPv4 address");
             }
-            return new IPAddressHolder((uint)(bytes[0] << 24 | bytes[1] << 16 | bytes[2] << 8 | bytes[3]));
+            return holder;
+        }
+
+        /// <summary>
+        /// Reads the dotted form; false for anything that is not an IPv4 address.
+        /// </summary>
+        public static bool TryParse(string address, out IPAddressHolder holder)
+        {
+            holder = null;
+            if (!IPAddress.TryParse(address, out var parsed) || parsed.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+            {
+                return false;
+            }
+            var bytes = parsed.GetAddressBytes();
+            holder = new IPAddressHolder((uint)(bytes[0] << 24 | bytes[1] << 16 | bytes[2] << 8 | bytes[3]));
+            return true;
         }
 
         public override string ToString()

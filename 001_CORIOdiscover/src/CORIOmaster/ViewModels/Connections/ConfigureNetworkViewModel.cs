@@ -130,16 +130,8 @@ namespace CORIOmaster.ViewModels.Connections
             get
             {
                 return IsDHCP || ((IPAddress != IPNone) && (IPGateway != IPNone) && (IPSubnetMask != IPNone)
-                    && IsAddress(IPAddress) && IsAddress(IPGateway) && IsAddress(IPSubnetMask));
+                    && IPAddressHolder.TryParse(IPAddress, out _) && IPAddressHolder.TryParse(IPGateway, out _) && IPAddressHolder.TryParse(IPSubnetMask, out _));
             }
-        }
-
-        /// <summary>
-        /// True for text that Configure can read as an IPv4 address.
-        /// </summary>
-        private static bool IsAddress(string text)
-        {
-            return System.Net.IPAddress.TryParse(text, out var address) && address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork;
         }
 
         public RelayCommand ConfigureCommand
