@@ -233,8 +233,6 @@ namespace CORIOdiscover.Networking
         /// <returns></returns>
         public override async Task WriteLineAsync(string line, CancellationToken ct, string delimiter = "\r\n")
         {
-            byte[] ack = _encoding.GetBytes(line + delimiter);
-
             // Write data
             await Task.Run(() => _wsa.SendAsync(line + delimiter, SendCompleted));
 

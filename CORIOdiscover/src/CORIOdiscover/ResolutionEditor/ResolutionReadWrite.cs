@@ -157,7 +157,7 @@ namespace CORIOdiscover.ResolutionEditor
                 // is read one after another, and results are added without clearing earlier ones.
                 if (StringExtensions.TryGetItemNumber(resolutionNumber, "Resolution", out int number))
                 {
-                    string[] data = await GetData($@"Resolutions.{$"Resolution{number}"}", ct);
+                    string[] data = await GetData($"Resolutions.Resolution{number}", ct);
                     AddResolution(data, number);
                 }
             }

@@ -131,7 +131,7 @@ namespace CORIOdiscover.ViewModels
             // Positional flags: the fourth is always false, the fifth true marks reduced blanking,
             // the sixth picks RB2 over RB1, and the seventh applies the 1000/1001 rate factor only
             // when Factor is exactly 1001.
-            Resolution modeline = ((ITimingFormula)new CVTTimingFormula(HorizontalPixels, VerticalLines, VerticalFrequency, false, true, ReducedBlankingVersion == ReducedBlankingVersions.RB2, Factor == 1001, ScanType)).ToModeline();
+            Resolution modeline = new CVTTimingFormula(HorizontalPixels, VerticalLines, VerticalFrequency, false, true, ReducedBlankingVersion == ReducedBlankingVersions.RB2, Factor == 1001, ScanType).ToModeline();
             // The computed modeline replaces the current resolution's timing in place.
             this.Resolution.Update(modeline, 0);
         }
@@ -264,7 +264,7 @@ namespace CORIOdiscover.ViewModels
 
         protected override void OnApplyTiming()
         {
-            Resolution modeline = ((ITimingFormula)new CVTTimingFormula(HorizontalPixels, VerticalLines, VerticalFrequency, false, false, false, false, ScanType)).ToModeline();
+            Resolution modeline = new CVTTimingFormula(HorizontalPixels, VerticalLines, VerticalFrequency, false, false, false, false, ScanType).ToModeline();
             this.Resolution.Update(modeline, 0);
         }
 

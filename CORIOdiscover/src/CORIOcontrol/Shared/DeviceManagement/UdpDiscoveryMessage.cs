@@ -115,7 +115,7 @@ namespace CORIOcontrol.Shared.DeviceManagement
                 _cdi.IPGateway = new IPAddressHolder(UdpMessageHelper.GetUint32(message, ref index));
                 // Field order and widths here must match ToByteArray exactly: 8 name, 2 version, 1
                 // command, 1 DHCP, 3×4 addresses, 2 port, then 6+32×4 strings, 160 bytes in all.
-                _cdi.CommandPort = (int)UdpMessageHelper.GetUint16(message, ref index);
+                _cdi.CommandPort = UdpMessageHelper.GetUint16(message, ref index);
                 _cdi.FirmwareVersion = UdpMessageHelper.GetString(message, ref index, 6, true);
                 _cdi.SerialNumber = UdpMessageHelper.GetString(message, ref index, 32, true);
                 _cdi.ModelName = UdpMessageHelper.GetString(message, ref index, 32, true);
@@ -151,9 +151,9 @@ namespace CORIOcontrol.Shared.DeviceManagement
             if (_cdi != null)
             {
                 UdpMessageHelper.PutUint8(_packet, ref index, (byte)(_cdi.DhcpEnabled ? 1 : 0));
-                UdpMessageHelper.PutUint32(_packet, ref index, (UInt32)_cdi.IPAddress.GetAddress());
-                UdpMessageHelper.PutUint32(_packet, ref index, (UInt32)_cdi.IPSubnetMask.GetAddress());
-                UdpMessageHelper.PutUint32(_packet, ref index, (UInt32)_cdi.IPGateway.GetAddress());
+                UdpMessageHelper.PutUint32(_packet, ref index, _cdi.IPAddress.GetAddress());
+                UdpMessageHelper.PutUint32(_packet, ref index, _cdi.IPSubnetMask.GetAddress());
+                UdpMessageHelper.PutUint32(_packet, ref index, _cdi.IPGateway.GetAddress());
                 // Ports above 65535 are truncated by the cast.
                 UdpMessageHelper.PutUint16(_packet, ref index, (ushort)_cdi.CommandPort);
                 UdpMessageHelper.PutString(_packet, ref index, 6, true, _cdi.FirmwareVersion);
