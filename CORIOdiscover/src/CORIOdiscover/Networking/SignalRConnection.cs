@@ -100,13 +100,13 @@ namespace CORIOdiscover.Networking
                 if (_connection != null && _connection.State == HubConnectionState.Connected) await DisconnectAsync();
 
                 // Determine https or http
-                string certificate_extension = IsSecureConnection ? "https" : "http";
+                string protocol = IsSecureConnection ? "https" : "http";
 
                 // Determine appropriate target post
                 int port = IsSecureConnection ? 8443 : 8080;
 
                 // Build URL
-                Uri url = new Uri($"{certificate_extension}://{Host}:{port}/sr/cli/");
+                Uri url = new Uri($"{protocol}://{Host}:{port}/sr/cli/");
 
                 // Build and create new connection
                 _connection = new HubConnectionBuilder()
