@@ -508,7 +508,6 @@ namespace CORIOdiscover
                     shouldContinue = PromptMessage("The firmware that you are about to install is " +
                                                    compareText +
                                                    " the firmware installed on the device.\n" +
-                                                   "" +
                                                    "\nAre you sure you want to install this firmware?");
                 }
             }
@@ -517,11 +516,10 @@ namespace CORIOdiscover
                 var firmwareVariant = ProductVariantFactory.CreateByVariantID(firmwareInfo.VariantID, firmwareInfo.Designator);
                 var variantName = firmwareVariant is UnknownProductVariant ?
                     "" :
-                    " " + firmwareVariant.Model + " " + "(" + firmwareVariant.Name + ")";
+                    " " + firmwareVariant.Model + " (" + firmwareVariant.Name + ")";
 
-                shouldContinue = PromptMessage(string.Format("You are about to install the {0}" + "" +
-                                                             "{1}" + " " + "firmware onto a {2} ({3}).\n" +
-                                                             "" +
+                shouldContinue = PromptMessage(string.Format("You are about to install the {0}" +
+                                                             "{1} firmware onto a {2} ({3}).\n" +
                                                              "\nAre you sure you want to install this firmware?",
                     firmwareInfo, variantName, productVariant.Model, productVariant.Name));
             }
@@ -531,7 +529,7 @@ namespace CORIOdiscover
                 // anything is backed up or sent.
                 throw new CORIOUpdateException("Incorrect firmware file " +
                                                updateFileBaseName +
-                                               " for " + productVariant.Model + " " + "(" + productVariant.Name + ").");
+                                               " for " + productVariant.Model + " (" + productVariant.Name + ").");
             }
 
             return shouldContinue;

@@ -44,7 +44,7 @@ namespace CORIOdiscover.ViewModels
             RequestClose?.Invoke(this, EventArgs.Empty);
         }
 
-        // ✅ Sync error states to parent
+        // Sync error states to parent
         private void SyncErrors(object s, DataErrorsChangedEventArgs e)
         {
             // Re-raises the three error properties so bindings reread them whenever the
