@@ -88,7 +88,7 @@ namespace CORIOdiscover.CLI
                 var path     = args[2];
                 // bool.Parse accepts only "true" or "false" in any case; any other value throws
                 // and leads to exit code -2.
-                var sds      = bool.Parse(args.ElementAtOrDefault(3) ?? "true");
+                var saveDeviceSettings = bool.Parse(args.ElementAtOrDefault(3) ?? "true");
                 var username = args.ElementAtOrDefault(4) ?? "admin";
                 var password = args.ElementAtOrDefault(5) ?? "adminpw";
                 // "-fu" contains "f" and requests a forced update; "-u" does not.
@@ -98,7 +98,7 @@ namespace CORIOdiscover.CLI
                 // the next line and is reported as -2, not as a timeout.
                 var device = await FindDeviceAsync(ID).TimeoutAsync((int)TimeSpan.FromSeconds(10).TotalMilliseconds, CancellationToken.None, "Timeout unable to find device!");
                 ConsoleLog($"Found device {ID} ({device.UserFriendlyName} {device.IPAddress} {device.SerialNumber} {device.ModelName} {device.FirmwareVersion} {device.IsSecureConnection})");
-                var um = new UpdateManager(device, path, sds, Logger)
+                var um = new UpdateManager(device, path, saveDeviceSettings, Logger)
                 {
                     UserName     = username,
                     UserPassword = password
