@@ -16,7 +16,7 @@ namespace CORIOmaster.Core.Device
             V_LINES = (int)veritcalLines;
             IP_FREQ_RQD = refreshRate;
             _scanType = scanType;
-            _isInterlaced = _scanType == ScanTypes.Interlaced ? true : false;
+            _isInterlaced = _scanType == ScanTypes.Interlaced;
             _hasMargins = hasMargins;
             _isReducedBlanking = isReducedBlanking;
             _isReducedBlankingVersion2 = isReducedBlankingVersion2;
@@ -686,12 +686,12 @@ namespace CORIOmaster.Core.Device
         {
             // The rate is rounded to two decimals only for the name. Interlaced names show the
             // field rate, which is twice the frame rate.
-            double _actFrameRate = Math.Round(ACT_FRAME_RATE, 2);
+            double actFrameRate = Math.Round(ACT_FRAME_RATE, 2);
 
             Resolution resolution = new Resolution();
             // The name uses the requested pixel and line counts, not the rounded ones.
             resolution.Name = String.Format("{0}x{1}" + (_scanType == ScanTypes.Interlaced ? "i" : "p") +
-                        "{2}cvt{3}", H_PIXELS, V_LINES, _isInterlaced ? _actFrameRate * 2 : _actFrameRate,
+                        "{2}cvt{3}", H_PIXELS, V_LINES, _isInterlaced ? actFrameRate * 2 : actFrameRate,
                         _isReducedBlanking ? _isReducedBlankingVersion2 ? "-rb2" : "-rb" : "");
             resolution.ScanType = _scanType;
             resolution.IsInterlaced = _isInterlaced;

@@ -17,7 +17,7 @@ namespace CORIOmaster.Core.Helpers
                 // Guards the division so a zero denominator reports 0 instead of infinity.
                 if(Denominator != 0)
                 {
-                    return (double)Numerator / (double)Denominator;
+                    return (double)Numerator / Denominator;
                 }
                 return 0;
             }
