@@ -18,10 +18,10 @@ namespace CORIOcontrol.Shared.DeviceManagement {
                 count = data.Length - offset;
             }
             string s = Encoding.ASCII.GetString(data, offset, count);
-            int ad = s.IndexOf('\0');
+            int index = s.IndexOf('\0');
             // With no null byte the whole string is kept. For example, "AB\0CD " gives "AB".
-            ad = (ad >= 0) ? ad : s.Length;
-            return s.Substring(0, ad).Trim();
+            index = (index >= 0) ? index : s.Length;
+            return s.Substring(0, index).Trim();
         }
     }
 }
