@@ -125,9 +125,9 @@ namespace CORIOcontrol.Shared.DeviceManagement
             if (_cdi != null)
             {
                 PutUint8(message, ref offset, _cdi.DhcpEnabled ? (byte)1 : (byte)0);
-                PutUint32(message, ref offset, (uint)_cdi.IPAddress.GetAddress());
-                PutUint32(message, ref offset, (uint)_cdi.IPSubnetMask.GetAddress());
-                PutUint32(message, ref offset, (uint)_cdi.IPGateway.GetAddress());
+                PutUint32(message, ref offset, _cdi.IPAddress.GetAddress());
+                PutUint32(message, ref offset, _cdi.IPSubnetMask.GetAddress());
+                PutUint32(message, ref offset, _cdi.IPGateway.GetAddress());
                 PutUint16(message, ref offset, (ushort)_cdi.CommandPort);
                 offset += 6;
                 PutString(message, ref offset, 32, true, _cdi.SerialNumber);
@@ -169,9 +169,7 @@ namespace CORIOcontrol.Shared.DeviceManagement
             {
                 throw new ArgumentException("Message too short");
             }
-            byte word;
-            word = msg[offset++];
-            return word;
+            return msg[offset++];
         }
         ushort GetUint16(byte[] msg, ref int offset)
         {
@@ -179,11 +177,9 @@ namespace CORIOcontrol.Shared.DeviceManagement
             {
                 throw new ArgumentException("Message too short");
             }
-            ushort word;
             // C# evaluates operands left to right, so the first byte is the high byte
             // (big-endian).
-            word = (ushort)((msg[offset++] << 8) | msg[offset++]);
-            return word;
+            return (ushort)((msg[offset++] << 8) | msg[offset++]);
         }
         uint GetUint32(byte[] msg, ref int offset)
         {
@@ -191,9 +187,7 @@ namespace CORIOcontrol.Shared.DeviceManagement
             {
                 throw new ArgumentException("Message too short");
             }
-            uint word;
-            word = unchecked((uint)((msg[offset++] << 24) | (msg[offset++] << 16) | (msg[offset++] << 8) | msg[offset++]));
-            return word;
+            return unchecked((uint)((msg[offset++] << 24) | (msg[offset++] << 16) | (msg[offset++] << 8) | msg[offset++]));
         }
         void PutString(byte[] msg, ref int offset, int fieldSize, bool nullTerminated, string s)
         {
@@ -223,7 +217,7 @@ namespace CORIOcontrol.Shared.DeviceManagement
             {
                 throw new ArgumentException("Message too short");
             }
-            msg[offset++] = (byte)value;
+            msg[offset++] = value;
         }
         void PutUint16(byte[] msg, ref int offset, ushort value)
         {
